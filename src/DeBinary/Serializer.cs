@@ -1,0 +1,140 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+
+namespace DeBinary{
+	public class Serializer
+	{
+        public static void Serialize(object obj, BinaryWriter os)
+		{
+            (new Serializer()).SerializeValue(obj, os);
+		}
+
+        private void SerializeValue(object obj, BinaryWriter os)
+		{
+			Type type = obj.GetType();
+			if (type == typeof(string)) 
+			{
+                os.Write((string) obj);
+				return;
+			}
+			if (type == typeof(Int16)) 
+			{
+                os.Write((Int16)obj);
+				return;
+			}
+			if (type == typeof(Int32)) 
+			{
+                os.Write((Int32)obj);
+				return;
+			}
+			if (type == typeof(Int64)) 
+			{
+                os.Write((Int64)obj);
+				return;
+			}
+			if (type == typeof(Single)) 
+			{
+                os.Write((Single)obj);
+				return;
+			}
+			if (type == typeof(Double)) 
+			{
+                os.Write((Double)obj);
+				return;
+			}
+			if (type == typeof(Boolean)) 
+			{
+                os.Write((((Boolean)obj) == true) ? 1 : 0);
+				return;
+			}
+			if (type.BaseType == typeof(Enum)) 
+			{
+                os.Write((Int32)obj);
+				return;
+			}
+			if (type.IsArray) 
+			{
+				SerializeArray (obj, os);
+				return;
+			}
+
+			if (type.IsClass || type.IsValueType) 
+			{
+				if (type.IsGenericType) {
+					Type vtype = type.GetGenericTypeDefinition();
+					if(vtype == typeof(List<>)) {
+						SerializeList (obj, os);
+						return;
+					}else if(vtype == typeof(Dictionary<,>))
+					{
+						SerializeMap (obj, os);
+						return;
+					}else {
+						if(type.IsClass) {
+                            SerializeObject(obj, os);
+							return ;
+						}else {
+							throw new Exception("Not support type!");
+						}
+					}
+				}else {
+                    SerializeObject(obj, os);
+					return ;
+				}
+			}
+			throw new InvalidOperationException ("unsupport type: " + type.Name);
+		}
+
+		private void SerializeArray(object obj, BinaryWriter os)
+		{
+			Array args = obj as Array;
+			os.Write (args.Length);
+			for (int i = 0; i < args.Length; i++) {
+				object value = args.GetValue(i);
+                SerializeValue(value, os);
+			}
+		}
+		
+		private void SerializeList(object obj, BinaryWriter os)
+		{
+			IList arr = obj as IList;
+			os.Write (arr.Count);
+			for (int i = 0; i < arr.Count; i++) {
+				object value = arr[i];
+                SerializeValue(value, os);
+			}
+		}
+		
+		private void SerializeMap(object obj, BinaryWriter os)
+		{
+			IDictionary arr = obj as IDictionary;
+			os.Write (arr.Count);
+			IEnumerator enth = arr.GetEnumerator ();
+			while (enth.MoveNext ()) {				
+				DictionaryEntry entry = (DictionaryEntry)enth.Current;
+                SerializeValue(entry.Key, os);
+                SerializeValue(entry.Value, os);
+			}
+		}
+		
+        private void SerializeObject(object obj, BinaryWriter os)
+		{
+            var fields = from m in obj.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public)
+                         orderby m.MetadataToken
+                         select m;
+            foreach (var it in fields)
+            {
+                if (it.IsDefined(typeof(Util.MemberIgnoreAttribute), true))
+                {
+                    continue;
+                }
+                object o = it.GetValue(obj);
+                SerializeValue(o, os);
+            }
+		}
+	}
+}

@@ -1,0 +1,11 @@
+namespace Util {
+	/// <summary>
+	/// A callback with no arguments.
+	/// </summary>
+	public interface IListener {
+		void Fire();
+	}
+	public interface IListener<T> {
+		void Fire(T t);
+	}
+}
