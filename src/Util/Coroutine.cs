@@ -134,7 +134,7 @@ namespace Util
                 }
             }
 
-            return false;
+            return e.MoveNext();
         }
 
         void Iterate()
