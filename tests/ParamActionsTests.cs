@@ -42,5 +42,49 @@ namespace Util.Tests
             Assert.True(funcs.Fire(1));
             Assert.Equal(new[] { 1, 2 }, calls);
         }
+
+        class Listener : IListener, IListener<int>
+        {
+            readonly string m_name;
+            readonly List<string> m_calls;
+
+            public Listener(string name, List<string> calls)
+            {
+                m_name = name;
+                m_calls = calls;
+            }
+
+            public void Fire()
+            {
+                m_calls.Add(m_name);
+            }
+
+            public void Fire(int t)
+            {
+                m_calls.Add(m_name + t);
+            }
+        }
+
+        [Fact]
+        public void ListenersKeepEachListener()
+        {
+            var calls = new List<string>();
+            var a = new Listener("a", calls);
+            var b = new Listener("b", calls);
+            var zero = new Listeners0();
+            zero.Add(a);
+            zero.Add(b);
+            zero.Add(a);
+            zero.Fire();
+            Assert.Equal(new[] { "a", "b" }, calls);
+
+            var one = new Listeners1<int>();
+            one.Add(a);
+            one.Add(b);
+            one.Rmv(b);
+            calls.Clear();
+            one.Fire(3);
+            Assert.Equal(new[] { "a3" }, calls);
+        }
     }
 }

@@ -12,10 +12,9 @@ namespace Util
 
         public void Add(T act)
         {
-            Delegate d = act as Delegate;
             for(LinkedListNode<T> node = m_delegators.First; node != null; node = node.Next)
             {
-                if((node.Value as Delegate) == d)
+                if(Equals(node.Value, act))
                 {
                     return;
                 }
@@ -25,10 +24,9 @@ namespace Util
 
         public void Rmv(T act)
         {
-            Delegate d = act as Delegate;
             for(LinkedListNode<T> node = m_delegators.First; node != null; node = node.Next)
             {
-                if((node.Value as Delegate) == d)
+                if(Equals(node.Value, act))
                 {
                     m_delegators.Remove(node);
                     return;
