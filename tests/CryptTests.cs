@@ -1,3 +1,5 @@
+using System;
+using System.Security.Cryptography;
 using System.Text;
 using Xunit;
 
@@ -16,10 +18,19 @@ namespace Util.Tests
         }
 
         [Fact]
-        public void DecryptOfNonDesBytesReturnsInput()
+        public void FailuresThrowInsteadOfPassingDataThrough()
         {
-            byte[] junk = { 1, 2, 3, 4, 5 };
-            Assert.Same(junk, new MacCrypt().Decrypt(junk));
+            Assert.ThrowsAny<CryptographicException>(() => new MacCrypt().Decrypt(new byte[] { 1, 2, 3, 4, 5 }));
+            byte[] key = MacCrypt.rgbKey;
+            MacCrypt.rgbKey = new byte[] { 1, 2, 3 };
+            try
+            {
+                Assert.ThrowsAny<ArgumentException>(() => new MacCrypt().Encrypt(Encoding.UTF8.GetBytes("plain")));
+            }
+            finally
+            {
+                MacCrypt.rgbKey = key;
+            }
         }
 
         [Fact]

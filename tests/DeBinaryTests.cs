@@ -95,6 +95,18 @@ namespace Util.Tests
         }
 
         [Fact]
+        public void NullFieldsAndElementsComeBackEmpty()
+        {
+            long length;
+            Sample back = RoundTrip(new Sample { list = new List<string> { null, "z" } }, out length);
+            Assert.Equal("", back.str);
+            Assert.Empty(back.array);
+            Assert.Equal(new[] { "", "z" }, back.list);
+            Assert.Empty(back.dict);
+            Assert.Equal("", back.inner.label);
+        }
+
+        [Fact]
         public void NegativeArrayLengthThrows()
         {
             var ms = new MemoryStream();

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Xunit;
@@ -26,12 +27,26 @@ namespace Util.Tests
             foreach (var kv in cache)
                 pairs.Add(kv.Key, kv.Value);
             Assert.Equal(new Dictionary<string, object> { { "a", va }, { "c", vc } }, pairs);
+            var plain = new ArrayList();
+            foreach (object kv in (IEnumerable)cache)
+                plain.Add(kv);
+            Assert.Equal(pairs.Cast<object>(), plain.ToArray());
 
             Assert.Same(va, cache.Remove("a"));
             Assert.Null(cache.Get("a"));
             cache.Clear();
             Assert.False(cache.Any());
             GC.KeepAlive(vc);
+        }
+
+        [Fact]
+        public void ValueTypeEntryOutlivesCollection()
+        {
+            var cache = new LRUCache<string, int>(2);
+            cache.Insert("a", 42);
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            Assert.Equal(42, cache.Get("a"));
         }
     }
 }

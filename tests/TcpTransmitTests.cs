@@ -62,6 +62,12 @@ namespace Util.Tests
                 Assert.Equal(new[] { "only2" }, c2Got);
 
                 c1.Stop();
+                for (int n = 0; n < 3; ++n)
+                {
+                    server.Broadcast(Bytes("b"));
+                    Thread.Sleep(20);
+                }
+                Pump(() => string.Concat(c2Got) == "only2bbb", c2);
                 Pump(() => disconnected.Count == 1, server);
                 Assert.Equal(new[] { 1 }, disconnected);
             }
@@ -69,6 +75,7 @@ namespace Util.Tests
             {
                 server.Stop();
             }
+            server.Stop();
             Assert.Equal(1, serverShut);
             Pump(() => c2Shut == 1, c2);
         }

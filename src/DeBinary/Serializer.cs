@@ -95,7 +95,7 @@ namespace DeBinary{
 			os.Write (args.Length);
 			for (int i = 0; i < args.Length; i++) {
 				object value = args.GetValue(i);
-                SerializeValue(value, os);
+                SerializeValue(OrEmpty(value, obj.GetType().GetElementType()), os);
 			}
 		}
 		
@@ -105,7 +105,7 @@ namespace DeBinary{
 			os.Write (arr.Count);
 			for (int i = 0; i < arr.Count; i++) {
 				object value = arr[i];
-                SerializeValue(value, os);
+                SerializeValue(OrEmpty(value, obj.GetType().GetGenericArguments()[0]), os);
 			}
 		}
 		
@@ -117,7 +117,7 @@ namespace DeBinary{
 			while (enth.MoveNext ()) {				
 				DictionaryEntry entry = (DictionaryEntry)enth.Current;
                 SerializeValue(entry.Key, os);
-                SerializeValue(entry.Value, os);
+                SerializeValue(OrEmpty(entry.Value, obj.GetType().GetGenericArguments()[1]), os);
 			}
 		}
 		
@@ -133,8 +133,22 @@ namespace DeBinary{
                     continue;
                 }
                 object o = it.GetValue(obj);
-                SerializeValue(o, os);
+                SerializeValue(OrEmpty(o, it.FieldType), os);
             }
+		}
+
+		/// <summary>
+		/// The format has no null, so a null is written as the empty value of its declared type.
+		/// </summary>
+		private static object OrEmpty(object value, Type type)
+		{
+			if (value != null)
+				return value;
+			if (type == typeof(string))
+				return "";
+			if (type.IsArray)
+				return Array.CreateInstance(type.GetElementType(), 0);
+			return Activator.CreateInstance(type);
 		}
 	}
 }

@@ -27,6 +27,8 @@ namespace Util
             try
             {
                 byte[] _byte = m_reader.ReadBytes(2);
+                if (_byte.Length < 2)
+                    throw new SerializeException();
                 char value = '\0';
                 for (int i = 0; i < _byte.Length; ++i)
                 {
@@ -46,6 +48,8 @@ namespace Util
             try
             {
                 byte[] _byte = m_reader.ReadBytes(4);
+                if (_byte.Length < 4)
+                    throw new SerializeException();
                 int value = 0;
                 for (int i = 0; i < _byte.Length; ++i)
                 {
@@ -65,6 +69,8 @@ namespace Util
             try
             {
                 byte[] _byte = m_reader.ReadBytes(8);
+                if (_byte.Length < 8)
+                    throw new SerializeException();
                 long value = 0;
                 for (int i = 0; i < _byte.Length; ++i)
                 {

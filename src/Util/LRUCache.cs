@@ -11,10 +11,15 @@ namespace Util
             public CacheNode(K k, V v)
             {
                 key = k;
-                valueRef = new WeakReference(v);
+                object box = v;
+                valueRef = new WeakReference(box);
+                // Nothing else holds a boxed value type, so the node keeps it alive.
+                if(typeof(V).IsValueType)
+                    valueBox = box;
             }
             public K key;
             public WeakReference valueRef;
+            public object valueBox;
         }
 
         private LinkedList<CacheNode> m_nodes = new LinkedList<CacheNode>();
@@ -70,6 +75,7 @@ namespace Util
                 LinkedListNode<CacheNode> cache = m_nodes.AddFirst(node);
                 m_caches.Add(k, cache);
                 Walk();
+                return true;
             }
             return false;
         }
@@ -110,7 +116,7 @@ namespace Util
 
         IEnumerator IEnumerable.GetEnumerator()
         {
-            return null;
+            return GetEnumerator();
         }
 
         public class Enumerator : IEnumerator<KeyValuePair<K, V>>
@@ -157,7 +163,7 @@ namespace Util
 
             object IEnumerator.Current
             {
-                get { return null; }
+                get { return Current; }
             }
 
             #endregion

@@ -45,7 +45,7 @@ namespace Util
             }
             catch
             {
-                return input;
+                throw;
             }
         }
 
@@ -70,7 +70,7 @@ namespace Util
             }
             catch
             {
-                return input;
+                throw;
             }
         }
 

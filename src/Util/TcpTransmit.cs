@@ -109,7 +109,13 @@ namespace Util {
 				for (int i = 0; i < m_sessions.Count; ++i) {
 					if (!Array.Exists(exceptSessions, it =>
 					                  it == m_sessions[i].uniqueId)) {
-						m_sessions[i].socket.Send(data);
+						try {
+							m_sessions[i].socket.Send(data);
+						}
+						catch (Exception e) {
+							// The dropped session is found and removed by the next Receive.
+							Console.WriteLine(e.Message);
+						}
 					}
 				}
 			}
@@ -226,7 +232,7 @@ namespace Util {
 
 		public void Stop() {
 			if (m_serverTcp != null) {
-				m_serverTcp.Dispose();
+				m_serverTcp.Dispose(); m_serverTcp = null;
 			}
 			if (m_clientTcp != null) {
 				m_clientTcp.Dispose();
