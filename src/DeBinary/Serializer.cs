@@ -93,9 +93,10 @@ namespace DeBinary{
 		{
 			Array args = obj as Array;
 			os.Write (args.Length);
+			Type elementType = obj.GetType().GetElementType();
 			for (int i = 0; i < args.Length; i++) {
 				object value = args.GetValue(i);
-                SerializeValue(OrEmpty(value, obj.GetType().GetElementType()), os);
+                SerializeValue(OrEmpty(value, elementType), os);
 			}
 		}
 		
@@ -103,9 +104,10 @@ namespace DeBinary{
 		{
 			IList arr = obj as IList;
 			os.Write (arr.Count);
+			Type elementType = obj.GetType().GetGenericArguments()[0];
 			for (int i = 0; i < arr.Count; i++) {
 				object value = arr[i];
-                SerializeValue(OrEmpty(value, obj.GetType().GetGenericArguments()[0]), os);
+                SerializeValue(OrEmpty(value, elementType), os);
 			}
 		}
 		
@@ -114,10 +116,11 @@ namespace DeBinary{
 			IDictionary arr = obj as IDictionary;
 			os.Write (arr.Count);
 			IEnumerator enth = arr.GetEnumerator ();
+			Type valueType = obj.GetType().GetGenericArguments()[1];
 			while (enth.MoveNext ()) {				
 				DictionaryEntry entry = (DictionaryEntry)enth.Current;
                 SerializeValue(entry.Key, os);
-                SerializeValue(OrEmpty(entry.Value, obj.GetType().GetGenericArguments()[1]), os);
+                SerializeValue(OrEmpty(entry.Value, valueType), os);
 			}
 		}
 		
