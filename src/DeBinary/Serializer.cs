@@ -48,7 +48,7 @@ namespace DeBinary{
 			}
 			if (type == typeof(Boolean)) 
 			{
-                os.Write((((Boolean)obj) == true) ? 1 : 0);
+                os.Write((Boolean)obj ? 1 : 0);
 				return;
 			}
 			if (type.BaseType == typeof(Enum)) 
@@ -65,11 +65,11 @@ namespace DeBinary{
 			if (type.IsClass || type.IsValueType) 
 			{
 				if (type.IsGenericType) {
-					Type vtype = type.GetGenericTypeDefinition();
-					if(vtype == typeof(List<>)) {
+					Type definition = type.GetGenericTypeDefinition();
+					if(definition == typeof(List<>)) {
 						SerializeList (obj, os);
 						return;
-					}else if(vtype == typeof(Dictionary<,>))
+					}else if(definition == typeof(Dictionary<,>))
 					{
 						SerializeMap (obj, os);
 						return;
@@ -102,23 +102,23 @@ namespace DeBinary{
 		
 		private void SerializeList(object obj, BinaryWriter os)
 		{
-			IList arr = obj as IList;
-			os.Write (arr.Count);
+			IList list = obj as IList;
+			os.Write (list.Count);
 			Type elementType = obj.GetType().GetGenericArguments()[0];
-			for (int i = 0; i < arr.Count; i++) {
-				object value = arr[i];
+			for (int i = 0; i < list.Count; i++) {
+				object value = list[i];
                 SerializeValue(OrEmpty(value, elementType), os);
 			}
 		}
 		
 		private void SerializeMap(object obj, BinaryWriter os)
 		{
-			IDictionary arr = obj as IDictionary;
-			os.Write (arr.Count);
-			IEnumerator enth = arr.GetEnumerator ();
+			IDictionary map = obj as IDictionary;
+			os.Write (map.Count);
+			IEnumerator entries = map.GetEnumerator ();
 			Type valueType = obj.GetType().GetGenericArguments()[1];
-			while (enth.MoveNext ()) {				
-				DictionaryEntry entry = (DictionaryEntry)enth.Current;
+			while (entries.MoveNext ()) {				
+				DictionaryEntry entry = (DictionaryEntry)entries.Current;
                 SerializeValue(entry.Key, os);
                 SerializeValue(OrEmpty(entry.Value, valueType), os);
 			}

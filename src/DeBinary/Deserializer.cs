@@ -17,7 +17,7 @@ namespace DeBinary
         {
             return (new Deserializer()).ConvertToType(type, os);
         }
-        private object DeserializeO(Type destType,BinaryReader os)
+        private object DeserializeObject(Type destType,BinaryReader os)
         {
             object obj = Activator.CreateInstance(destType);
             var fields = from m in obj.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public)
@@ -78,20 +78,20 @@ namespace DeBinary
 			if (type.IsClass || type.IsValueType) 
 			{
 				if (type.IsGenericType) {
-					Type vtype = type.GetGenericTypeDefinition();
-					if(vtype == typeof(List<>)) {
+					Type definition = type.GetGenericTypeDefinition();
+					if(definition == typeof(List<>)) {
 						return ConvertToList(type, os);
-					}else if(vtype == typeof(Dictionary<,>)) {
+					}else if(definition == typeof(Dictionary<,>)) {
 						return ConvertToDict(type, os);
 					}else {
 						if(type.IsClass) {
-                            return DeserializeO(type, os);
+                            return DeserializeObject(type, os);
 						}else {
 							throw new Exception("Not support type!");
 						}
 					}
 				}else {
-                    return DeserializeO(type, os);
+                    return DeserializeObject(type, os);
 				}
 			}
 			throw new Exception ("Not support type!");
@@ -137,9 +137,9 @@ namespace DeBinary
 
 			Type[] genericTypes = type.GetGenericArguments ();
 			for (int i = 0; i < count; i++) {
-				object obj1 = ConvertToType(genericTypes[0], os);
-				object obj2 = ConvertToType(genericTypes[1], os);
-				dict [obj1] = obj2;
+				object key = ConvertToType(genericTypes[0], os);
+				object value = ConvertToType(genericTypes[1], os);
+				dict [key] = value;
 			}
 			return dict;
 		}
