@@ -10,7 +10,7 @@ namespace Util
     /// </summary>
     public class MacCrypt : IEncrypt
     {
-        private static byte[] m_keys = new byte[] { 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08 };
+        private static byte[] m_rgbIV = new byte[] { 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08 };
         private static byte[] m_rgbKey = new byte[] { 0x08, 0x07, 0x06, 0x05, 0x04, 0x03, 0x02, 0x01 };
         public static byte[] rgbKey
         {
@@ -32,21 +32,13 @@ namespace Util
         /// <returns>加密后的字节数组</returns>
         static byte[] EncryptDES(byte[] input, byte[] rgbKey)
         {
-            try
-            {
-                byte[] keys = m_keys;
-                DESCryptoServiceProvider DCSP = new DESCryptoServiceProvider();
-                MemoryStream mStream = new MemoryStream();
-                CryptoStream cStream = new CryptoStream(mStream, DCSP.CreateEncryptor(rgbKey,keys), CryptoStreamMode.Write);
-                cStream.Write(input, 0, input.Length);
-                cStream.FlushFinalBlock();
-                cStream.Close();
-                return mStream.ToArray();
-            }
-            catch
-            {
-                throw;
-            }
+            DESCryptoServiceProvider DCSP = new DESCryptoServiceProvider();
+            MemoryStream mStream = new MemoryStream();
+            CryptoStream cStream = new CryptoStream(mStream, DCSP.CreateEncryptor(rgbKey, m_rgbIV), CryptoStreamMode.Write);
+            cStream.Write(input, 0, input.Length);
+            cStream.FlushFinalBlock();
+            cStream.Close();
+            return mStream.ToArray();
         }
 
         /// <summary>
@@ -57,21 +49,13 @@ namespace Util
         /// <returns>返回解密后的字节数组</returns>
         static byte[] DecryptDES(byte[] input, byte[] rgbKey)
         {
-            try
-            {
-                byte[] keys = m_keys;
-                DESCryptoServiceProvider DCSP = new DESCryptoServiceProvider();
-                MemoryStream mStream = new MemoryStream();
-                CryptoStream cStream = new CryptoStream(mStream, DCSP.CreateDecryptor(rgbKey,keys), CryptoStreamMode.Write);
-                cStream.Write(input, 0, input.Length);
-                cStream.FlushFinalBlock();
-                cStream.Close();
-                return mStream.ToArray();
-            }
-            catch
-            {
-                throw;
-            }
+            DESCryptoServiceProvider DCSP = new DESCryptoServiceProvider();
+            MemoryStream mStream = new MemoryStream();
+            CryptoStream cStream = new CryptoStream(mStream, DCSP.CreateDecryptor(rgbKey, m_rgbIV), CryptoStreamMode.Write);
+            cStream.Write(input, 0, input.Length);
+            cStream.FlushFinalBlock();
+            cStream.Close();
+            return mStream.ToArray();
         }
 
         /// <summary>
