@@ -26,14 +26,13 @@ namespace Util
         {
             try
             {
-                byte[] _byte = m_reader.ReadBytes(2);
-                if (_byte.Length < 2)
+                byte[] bytes = m_reader.ReadBytes(2);
+                if (bytes.Length < 2)
                     throw new SerializeException();
                 char value = '\0';
-                for (int i = 0; i < _byte.Length; ++i)
+                for (int i = 0; i < bytes.Length; ++i)
                 {
-                    int tmp = _byte[i] >= 0 ? (int)_byte[i] : 256 + (int)_byte[i];
-                    value = (char)((int)value | (tmp << (i * 8)));
+                    value = (char)(value | (bytes[i] << (i * 8)));
                 }
                 return value;
             }
@@ -47,14 +46,13 @@ namespace Util
         {
             try
             {
-                byte[] _byte = m_reader.ReadBytes(4);
-                if (_byte.Length < 4)
+                byte[] bytes = m_reader.ReadBytes(4);
+                if (bytes.Length < 4)
                     throw new SerializeException();
                 int value = 0;
-                for (int i = 0; i < _byte.Length; ++i)
+                for (int i = 0; i < bytes.Length; ++i)
                 {
-                    int tmp = _byte[i] >= 0 ? (int)_byte[i] : 256 + (int)_byte[i];
-                    value |= tmp << (i * 8);
+                    value |= bytes[i] << (i * 8);
                 }
                 return value;
             }
@@ -68,14 +66,13 @@ namespace Util
         {
             try
             {
-                byte[] _byte = m_reader.ReadBytes(8);
-                if (_byte.Length < 8)
+                byte[] bytes = m_reader.ReadBytes(8);
+                if (bytes.Length < 8)
                     throw new SerializeException();
                 long value = 0;
-                for (int i = 0; i < _byte.Length; ++i)
+                for (int i = 0; i < bytes.Length; ++i)
                 {
-                    long tmp = _byte[i] >= 0 ? (long)_byte[i] : 256 + (long)_byte[i];
-                    value |= tmp << (i * 8);
+                    value |= (long)bytes[i] << (i * 8);
                 }
                 return value;
             }

@@ -12,7 +12,7 @@ namespace Util
     {
         public BinaryWriter m_os;
 
-        public OutStream(System.IO.Stream os)
+        public OutStream(Stream os)
         {
             m_os = new BinaryWriter(os);
         }
@@ -26,12 +26,12 @@ namespace Util
         {
             try
             {
-                byte[] _byte = new byte[2];
-                for (int i = 0; i < _byte.Length; ++i)
+                byte[] bytes = new byte[2];
+                for (int i = 0; i < bytes.Length; ++i)
                 {
-                    _byte[i] = (byte)((value >> (i * 8)) & 0xFF);
+                    bytes[i] = (byte)((value >> (i * 8)) & 0xFF);
                 }
-                m_os.Write(_byte);
+                m_os.Write(bytes);
             }
             catch (Exception)
             {
@@ -43,12 +43,12 @@ namespace Util
         {
             try
             {
-                byte[] _byte = new byte[2];
-                for (int i = 0; i < _byte.Length; ++i)
+                byte[] bytes = new byte[2];
+                for (int i = 0; i < bytes.Length; ++i)
                 {
-                    _byte[i] = (byte)((value >> (i * 8)) & 0xFF);
+                    bytes[i] = (byte)((value >> (i * 8)) & 0xFF);
                 }
-                m_os.Write(_byte);
+                m_os.Write(bytes);
             }
             catch (Exception)
             {
@@ -60,12 +60,12 @@ namespace Util
         {
             try
             {
-                byte[] _byte = new byte[4];
-                for (int i = 0; i < _byte.Length; ++i)
+                byte[] bytes = new byte[4];
+                for (int i = 0; i < bytes.Length; ++i)
                 {
-                    _byte[i] = (byte)((value >> (i * 8)) & 0xFF);
+                    bytes[i] = (byte)((value >> (i * 8)) & 0xFF);
                 }
-                m_os.Write(_byte);
+                m_os.Write(bytes);
             }
             catch (Exception)
             {
@@ -77,12 +77,12 @@ namespace Util
         {
             try
             {
-                byte[] _byte = new byte[8];
-                for (int i = 0; i < _byte.Length; ++i)
+                byte[] bytes = new byte[8];
+                for (int i = 0; i < bytes.Length; ++i)
                 {
-                    _byte[i] = (byte)((value >> (i * 8)) & 0xFF);
+                    bytes[i] = (byte)((value >> (i * 8)) & 0xFF);
                 }
-                m_os.Write(_byte);
+                m_os.Write(bytes);
             }
             catch (Exception)
             {
@@ -92,14 +92,12 @@ namespace Util
 
         public void WriteSingle(float value)
         {
-            byte[] _byte = BitConverter.GetBytes(value);
-            m_os.Write(_byte);
+            m_os.Write(BitConverter.GetBytes(value));
         }
 
         public void WriteDouble(double value)
         {
-            byte[] _byte = BitConverter.GetBytes(value);
-            m_os.Write(_byte);
+            m_os.Write(BitConverter.GetBytes(value));
         }
 
         public void WriteString(string value)
