@@ -121,11 +121,11 @@ namespace Util
 
         public class Enumerator : IEnumerator<KeyValuePair<K, V>>
         {
-            private readonly IEnumerator<KeyValuePair<K, LinkedListNode<CacheNode>>> m_deWraped;
+            private readonly IEnumerator<KeyValuePair<K, LinkedListNode<CacheNode>>> m_wrapped;
 
             public Enumerator(IEnumerator de)
             {
-                m_deWraped = (IEnumerator<KeyValuePair<K, LinkedListNode<CacheNode>>>)de;
+                m_wrapped = (IEnumerator<KeyValuePair<K, LinkedListNode<CacheNode>>>)de;
             }
 
             #region IEnumerator<KeyValuePair<K,V>> 成员
@@ -133,7 +133,7 @@ namespace Util
             public KeyValuePair<K, V> Current
             {
                 get {
-                    var node = m_deWraped.Current;
+                    var node = m_wrapped.Current;
                     return new KeyValuePair<K, V>(node.Key, (V)node.Value.Value.valueRef.Target);
                 }
             }
@@ -144,12 +144,12 @@ namespace Util
 
             public bool MoveNext()
             {
-                return m_deWraped.MoveNext();
+                return m_wrapped.MoveNext();
             }
 
             public void Reset()
             {
-                m_deWraped.Reset();
+                m_wrapped.Reset();
             }
 
             public void Dispose()
